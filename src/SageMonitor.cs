@@ -81,7 +81,8 @@ namespace TalteTix {
 				ProjectData.SetProjectError(ex);
 				Exception e = ex;
 				// If getting the stream fails, one reconnect is tried; a second failure escapes to
-				// timer_Elapsed.
+				// timer_Elapsed. The failed client is closed first so its socket is not leaked.
+				clientValue.Close();
 				clientValue = new TcpClient();
 				clientValue.Connect(address, Conversions.ToInteger(port));
 				clientStream = client.GetStream();

@@ -79,7 +79,6 @@ namespace TalteTix {
 				clientStream = client.GetStream();
 			} catch (Exception ex) {
 				ProjectData.SetProjectError(ex);
-				Exception e = ex;
 				// If getting the stream fails, one reconnect is tried; a second failure escapes to
 				// timer_Elapsed. The failed client is closed first so its socket is not leaked.
 				clientValue.Close();
@@ -185,7 +184,6 @@ namespace TalteTix {
 				ReadResult();
 			} catch (Exception ex) {
 				ProjectData.SetProjectError(ex);
-				Exception exc = ex;
 
 				//ignore it, result lost :( , will be picked up next time
 				ProjectData.ClearProjectError();

@@ -75,8 +75,7 @@ namespace TalteTix {
 		public TimeSpan CurrentPosition {
 			get {
 				if(DateTime.Compare(startTimeValue, DateTime.MinValue) == 0) {
-					TimeSpan returnValue = new TimeSpan(0);
-					return returnValue;
+					return TimeSpan.Zero;
 				}
 				return DateTime.UtcNow.Subtract(startTimeValue);
 			}

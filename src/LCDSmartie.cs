@@ -101,7 +101,7 @@ namespace TalteTix {
 		///<summary>
 		///$TalteTix(p1,p2) 
 		///p1 -> Tuner Number: 0 - NowPlaying, 1-8 - Streaming Tuners
-		///p2 -> Emtpy
+		///p2 -> Empty
 		///	  -> Show Returns the Show Name
 		///</summary>
 		public string function2(string param1, string param2) {
@@ -114,7 +114,7 @@ namespace TalteTix {
 		///<summary>
 		///$TalteTix(p1,p2) 
 		///p1 -> Tuner Number: 0 - NowPlaying, 1-8 - Streaming Tuners
-		///p2 -> Emtpy
+		///p2 -> Empty
 		///	  -> Episode Returns the Episode Name
 		///</summary>
 		public string function3(string param1, string param2) {
